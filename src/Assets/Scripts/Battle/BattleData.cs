@@ -1,7 +1,7 @@
 namespace Assets.Scripts.Battle
 {
     using Assets.Scripts.AI;
-    using Assets.Scripts.Misc.LanguageSystem;
+    using static Assets.Scripts.Misc.LanguageSystem;
     using Assets.Scripts.Network;
 
     using System.Collections.Generic;
