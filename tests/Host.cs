@@ -73,7 +73,7 @@ static class Host
     /// </summary>
     public static void EarnCloud()
     {
-        while (!Find<Image>("PlayerCloud").enabled)
+        for (int i = 0; i < 10 && !Find<Image>("PlayerCloud").enabled; i++)
         {
             foreach (var cannon in BattleData.Instance.Cannons)
             {
@@ -81,6 +81,7 @@ static class Host
             }
             Frames(1);
         }
+        Assert.True(Find<Image>("PlayerCloud").enabled);
     }
 
     public static void Frames(int count)
