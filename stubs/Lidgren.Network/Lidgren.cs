@@ -209,7 +209,7 @@ namespace Lidgren.Network
         {
         }
 
-        public NetConnection ServerConnection { get; private set; }
+        private NetConnection ServerConnection { get; set; }
 
         /// <summary>
         /// Connects in the background; the outcome arrives as a StatusChanged message.
