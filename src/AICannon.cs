@@ -115,9 +115,9 @@ internal class AICannon
 
 	private void TryShoot()
 	{
-		// Range(0, 100) returns 0..99, and `<=` means a ShootChance of 30 fires 31 times in 100.
+		// Range(0, 100) returns 0..99, and `<` means a ShootChance of 30 fires 30 times in 100.
 		var rnd = Random.Range(0, 100);
-		if (rnd <= ShootChance)
+		if (rnd < ShootChance)
 		{
 			DealDamage();
 		}

@@ -49,6 +49,7 @@ internal class BattleManager : MonoBehaviour
     private List<int> CPS { get; set; }
     private int CPM { get; set; }
     private int CurrentCPS { get; set; }
+    private IEnumerator CPMRoutine { get; set; }
     private Bot Bot { get; set; }
     private System.Random Generator { get; set; }
     private List<int>[] AppearTimelines { get; set; }
@@ -360,6 +361,7 @@ internal class BattleManager : MonoBehaviour
         EnemyCastle = new Castle(Header.transform.FindChild("enemy_health").FindChild("progress").GetComponent<Image>(), 6000, BattleData.Instance.Cannons, true, Single);
         // The bot acts on EnemyCastle and is driven from Update only in single mode.
         Bot = new Bot(BattleData.Dif, EnemyCastle);
+        StartCoroutine(CPMRoutine = CPMCounter());
         CountDownPanel.SetActive(true);
         LoadingPanel.SetActive(false);
     }
@@ -375,7 +377,7 @@ internal class BattleManager : MonoBehaviour
         // start coroutines. ToMainMenu treats any thread other than managed thread 1 the same way.
         TaskExecutor.Instance.ScheduleTask(new Task(() => CountDownPanel.SetActive(true)));
         TaskExecutor.Instance.ScheduleTask(new Task(() => LoadingPanel.SetActive(false)));
-        TaskExecutor.Instance.ScheduleTask(new Task(() => StartCoroutine(CPMCounter())));
+        TaskExecutor.Instance.ScheduleTask(new Task(() => StartCoroutine(CPMRoutine = CPMCounter())));
     }
 
     private void OnMonsterShoot(object[] args)
@@ -418,7 +420,7 @@ internal class BattleManager : MonoBehaviour
             {
                 if (PlayerMonster.GetNextAnimatorStateInfo(0).fullPathHash == MonsterOutDone)
                 {
-                    MonsterSliders[UnityEngine.Random.Range(0, 2)].SetActive(true);
+                    MonsterSliders[UnityEngine.Random.Range(0, 3)].SetActive(true);
                     break;
                 }
             }
@@ -514,9 +516,9 @@ internal class BattleManager : MonoBehaviour
         {
             return;
         }
-        // Reverses CPS in place so the newest seconds come first. CPM then averages the per-second
-        // counts over the most recent 60 samples, or over all of them if there are fewer. Integer
-        // division truncates: 130 clicks over 60 samples gives 2.
+        // Reverses CPS in place so the newest seconds come first. CPM is then the clicks of the most
+        // recent 60 seconds, or the per-second average over all of them times 60 if there are
+        // fewer. Integer division truncates: 14 clicks over 3 samples gives 280.
         CPS.Reverse();
         if (CPS.Count >= 60)
         {
@@ -526,7 +528,7 @@ internal class BattleManager : MonoBehaviour
             {
                 max60 += cps;
             }
-            CPM = max60 / 60;
+            CPM = max60;
         } else
         {
             int cMax = 0;
@@ -534,7 +536,7 @@ internal class BattleManager : MonoBehaviour
             {
                 cMax += cps;
             }
-            CPM = cMax / CPS.Count;
+            CPM = cMax * 60 / CPS.Count;
         }
     }
 
@@ -595,7 +597,7 @@ internal class BattleManager : MonoBehaviour
         bool result = (bool)args[0];
         Started = false;
         BattleData.Instance.Data.WriteBattleResult(result);
-        TaskExecutor.Instance.ScheduleTask(new Task(() => StopCoroutine(CPMCounter())));
+        TaskExecutor.Instance.ScheduleTask(new Task(() => StopCoroutine(CPMRoutine)));
         if (result == true)
         {
             if (!Single)

@@ -83,6 +83,8 @@ internal class Cannon
 		{
 			BattleManager.OnTimelinesRefreshed -= SetTimelines;
 		}
+		// A refill still pending when the battle ends must not block the next battle's cannons.
+		IsTimelineRequired = false;
 		Running = false;
 	}
 
@@ -152,12 +154,13 @@ internal class Cannon
 		}
 
 		// A refill is requested when 5 or fewer entries remain. The static flag, shared by all
-		// cannons, keeps this to one request until SetTimelines clears it.
+		// cannons, keeps this to one request until SetTimelines clears it; it is set first, since
+		// offline the refill, and so SetTimelines, runs within the request.
 		if (AppearTimeline.Count - 5 <= 0 && !IsTimelineRequired)
 		{
+			IsTimelineRequired = true;
 			if (!Single) PacketManager.Instance.Send(Assets.Scripts.Network.Packets.OPCODE.GetTimeline, new object[] { });
 			else BattleManager.Instance.RefreshTimelines();
-			IsTimelineRequired = true;
 		}
 	}
 

@@ -165,7 +165,7 @@ public class CannonManager : MonoBehaviour
 			PacketManager.Instance.RegisterPostHandler(OnEnemyCloudHide, OPCODE.CloudHide);
 
 			// In network play, hiding the player's cloud without a strike also raises OnMiss.
-			PlayerCloudController.OnHide += OnMiss;
+			PlayerCloudController.OnHide += Miss;
 		}
 		else
 		{
@@ -211,6 +211,13 @@ public class CannonManager : MonoBehaviour
 				Cannons[i].ResetStreak();
 			}
 		}
+	}
+	/// <summary>
+	/// Raises OnMiss to the listeners it has when the cloud hides, not those it had at Awake.
+	/// </summary>
+	private void Miss()
+	{
+		if (OnMiss != null) OnMiss();
 	}
 	public void ShowLightningSwipe()
 	{
@@ -272,7 +279,7 @@ public class CannonManager : MonoBehaviour
 			PacketManager.Instance.RemovePostHandler(OnCloudAppear, OPCODE.CloudAppear);
 			PacketManager.Instance.RemovePostHandler(OnEnemyCloudHide, OPCODE.CloudHide);
 
-			PlayerCloudController.OnHide -= OnMiss;
+			PlayerCloudController.OnHide -= Miss;
 		}
 		else
 		{

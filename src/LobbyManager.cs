@@ -40,9 +40,10 @@ public class LobbyManager : MonoBehaviour
         if (input == null)
             return;
 
-        // int.Parse throws on non-numeric input; an empty field sends nothing.
-        if (!string.IsNullOrEmpty(input.text))
-            PacketManager.Instance.Send(OPCODE.JoinLobby, int.Parse(input.text));
+        // An empty or non-numeric field sends nothing.
+        int id;
+        if (int.TryParse(input.text, out id))
+            PacketManager.Instance.Send(OPCODE.JoinLobby, id);
     }
 
     /// <summary>

@@ -131,6 +131,16 @@ public class MainMenuManager : MonoBehaviour
     }
 
     /// <summary>
+    /// The handlers of a destroyed menu must not run when the server answers or the game goes
+    /// offline later.
+    /// </summary>
+    private void OnDestroy()
+    {
+        PacketManager.Instance.RemovePostHandler(OnConnect, OPCODE.Authorization);
+        Network.OnOfflineMode -= GoOffline;
+    }
+
+    /// <summary>
     /// Values outside 0-3 leave the previous difficulty in place.
     /// </summary>
     public void PlayOfflind(int dificulty)

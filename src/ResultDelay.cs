@@ -36,7 +36,7 @@ public class ResultDelay : MonoBehaviour
 
         Source.enabled = false;
 
-        Activated = true;
+        Activated = false;
 
         // Target colour keeps the original RGB and only raises alpha to 1.
         IncreaseColor = new Color(This.color.r, This.color.g, This.color.b, 1f);

@@ -49,7 +49,6 @@ static class Host
         PlayerPrefs.Path = path;
         CONFIG.ServerPort = Port;
         BattleData.FirstRun = true;
-        typeof(Cannon).GetProperty("IsTimelineRequired", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         PlayGamesPlatform.Instance.Reports.Clear();
         Engine.Builder = Scenes.Build;
         Engine.Load(level);

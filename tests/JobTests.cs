@@ -121,9 +121,11 @@ public class OfflineJobTests
         while (BattleManager.EnemyCastle.Health > 0)
         {
             Host.Click("gatling_button");
+            Host.Frames(1);
         }
         var reports = PlayGamesPlatform.Instance.Reports;
         Assert.Contains("achievement FirstWin 100", reports);
+        Assert.Contains("achievement Madness 100", reports);
         Assert.Contains("achievement General +1", reports);
         Assert.Contains("score 1 on LEADERBOARD_WINS_ID", reports);
         Assert.True(Host.Active("PlayerDarkness"));
@@ -257,6 +259,13 @@ public class OnlineJobTests
             Online.Expect(bob, OPCODE.CloudAppear);
             Host.Find<Slider>("Lightning").value = 0.5f;
             Assert.Equal(5680, Online.Expect(bob, OPCODE.LightningStrike).ReadInt32());
+            var misses = 0;
+            Action onMiss = () => misses++;
+            CannonManager.OnMiss += onMiss;
+            Host.EarnCloud();
+            Host.Until(() => !Host.Find<Image>("PlayerCloud").enabled);
+            CannonManager.OnMiss -= onMiss;
+            Assert.Equal(1, misses);
 
             var health = player.Health;
             Online.Send(bob, OPCODE.GatlingShoot);
@@ -271,7 +280,7 @@ public class OnlineJobTests
             Online.Send(bob, OPCODE.LightningStrike);
             Host.Until(() => !Host.Find<Image>("EnemyCloud").enabled && player.Health <= health - 250f);
 
-            var slider = new[] { "MonsterSlideDown", "MonsterSlideRight" }.Select(Host.Find<Slider>);
+            var slider = new[] { "MonsterSlideDown", "MonsterSlideRight", "MonsterSlideLeft" }.Select(Host.Find<Slider>);
             Host.Until(() => slider.Any(s => s != null), 30, 20);
             Online.Expect(bob, OPCODE.MonsterAppears);
             slider.First(s => s != null).value = 0.5f;

@@ -86,6 +86,9 @@ public class BattleRulesTests
         Assert.Equal(20, cannons[0].AppearTimeline.Count);
         Assert.Equal(30, cannons[1].AppearTimeline.Count);
         Assert.Equal(30, cannons[1].CooldownTimeline.Count);
+        cannons[1].AppearTimeline.RemoveRange(0, 25);
+        Host.Frames(1);
+        Assert.Equal(20, cannons[1].AppearTimeline.Count);
 
         using (var online = new Online())
         {
@@ -95,7 +98,16 @@ public class BattleRulesTests
             cannon.CooldownTimeline.RemoveRange(0, cannon.CooldownTimeline.Count - 5);
             Host.Until(() => cannon.AppearTimeline.Count > 10);
             Assert.Equal(cannon.AppearTimeline.Count, cannon.CooldownTimeline.Count);
+            online.Server.Stop();
+            Host.Until(() => Network.Instance.Status == NetConnectionStatus.Disconnected);
+            cannon.AppearTimeline.RemoveRange(0, cannon.AppearTimeline.Count - 5);
+            Host.Frames(1);
         }
+        Host.PassiveBattle();
+        cannons = BattleData.Instance.Cannons;
+        cannons[0].AppearTimeline.RemoveRange(0, 10);
+        Host.Frames(1);
+        Assert.Equal(20, cannons[0].AppearTimeline.Count);
     }
 
     [Fact]
@@ -115,7 +127,7 @@ public class BattleRulesTests
         Set(battle, "TotalThunderstrikes", 3);
         Set(battle, "TotalMisses", 1);
         Set(battle, "BattleTimer", 35f);
-        Set(battle, "CPS", Enumerable.Repeat(1000, 5).Concat(Enumerable.Repeat(331, 60)).ToList());
+        Set(battle, "CPS", Enumerable.Repeat(1000, 5).Concat(Enumerable.Repeat(6, 60)).ToList());
         var won = end(true);
         Assert.Equal(new[] { "Crosseyed", "Gunner", "Electrician", "LightningBall", "Sitzkrieg", "Snail", "Tortoise" },
             won.Intersect(new[] { "Crosseyed", "Gunner", "Sniper", "Ace", "Electrician", "LightningBall", "Thundergod", "FlawlessVictory", "Sitzkrieg", "Blitzkrieg", "Snail", "Tortoise", "Cheetah" }));
@@ -124,7 +136,7 @@ public class BattleRulesTests
         Set(battle, "TotalThundersAppeared", 0);
         Set(battle, "TotalMisses", 0);
         Set(battle, "BattleTimer", 32f);
-        Set(battle, "CPS", Enumerable.Repeat(280, 60).ToList());
+        Set(battle, "CPS", new List<int> { 14, 0, 0 });
         Assert.Equal(new[] { "FirstWin", "FlawlessVictory", "Sitzkrieg", "Blitzkrieg", "Private" }, end(true).Take(5));
         Assert.DoesNotContain("Snail", end(true));
         Assert.Equal(new[] { "FirstLose" }, end(false));
