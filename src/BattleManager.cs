@@ -34,7 +34,7 @@ internal class BattleManager : MonoBehaviour
     private Animator PlayerGatling { get; set; }
     private Animator EnemyGatling { get; set; }
     private MuzzleFlash EnemyMuzzleFlash { get; set; }
-    private GameObject Result_Panel { get; set; }
+    private GameObject ResultPanel { get; set; }
     private Text ResultText { get; set; }
     private Animator PlayerMonster { get; set; }
     private Animator EnemyMonster { get; set; }
@@ -77,16 +77,16 @@ internal class BattleManager : MonoBehaviour
         PlayerGatling = FindInChildren(player, "gatling").GetComponent<Animator>();
         EnemyGatling = FindInChildren(enemy, "gatling").GetComponent<Animator>();
         EnemyMuzzleFlash = FindInChildren(enemy, "muzzleflash").GetComponent<MuzzleFlash>();
-        Result_Panel = FindInChildren(ui, "result_panel");
-        ResultText = FindInChildren(Result_Panel, "result_text").GetComponent<Text>();
+        ResultPanel = FindInChildren(ui, "result_panel");
+        ResultText = FindInChildren(ResultPanel, "result_text").GetComponent<Text>();
         PlayerMonster = FindInChildren(player, "MonsterCannon").GetComponent<Animator>();
         EnemyMonster = FindInChildren(enemy, "MonsterCannon").GetComponent<Animator>();
-        GameObject ui2 = FindInChildren(FindInChildren(ui, "bottom"), "ui");
+        GameObject bottomUI = FindInChildren(FindInChildren(ui, "bottom"), "ui");
         MonsterSliders = new GameObject[3]
         {
-            FindInChildren(ui2, "MonsterSlideDown"),
-            FindInChildren(ui2, "MonsterSlideRight"),
-            FindInChildren(ui2, "MonsterSlideLeft"),
+            FindInChildren(bottomUI, "MonsterSlideDown"),
+            FindInChildren(bottomUI, "MonsterSlideRight"),
+            FindInChildren(bottomUI, "MonsterSlideLeft"),
         };
     }
 
@@ -209,17 +209,17 @@ internal class BattleManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns a as a percentage of b, truncated toward zero; b is the total and a the part. If b
-    /// is 0 it returns 0, so a battle with nothing appeared earns no accuracy achievement. Decimal
-    /// division keeps small totals from collapsing to zero: b=8, a=6 gives 6 / 0.08 = 75.
+    /// Returns part as a percentage of total, truncated toward zero. If total is 0 it returns 0,
+    /// so a battle with nothing appeared earns no accuracy achievement. Decimal division keeps
+    /// small totals from collapsing to zero: total 8, part 6 gives 6 / 0.08 = 75.
     /// </summary>
-    private static int GetPercent(int b, int a)
+    private static int GetPercent(int total, int part)
     {
-        if (b == 0)
+        if (total == 0)
         {
             return 0;
         }
-        return (int)(a / (b / 100m));
+        return (int)(part / (total / 100m));
     }
 
     /// <summary>
@@ -522,55 +522,55 @@ internal class BattleManager : MonoBehaviour
         CPS.Reverse();
         if (CPS.Count >= 60)
         {
-            int max60 = 0;
+            int lastMinute = 0;
             List<int> max60CPS = CPS.GetRange(0, 60);
             foreach(int cps in max60CPS)
             {
-                max60 += cps;
+                lastMinute += cps;
             }
-            CPM = max60;
+            CPM = lastMinute;
         } else
         {
-            int cMax = 0;
+            int total = 0;
             foreach(int cps in CPS)
             {
-                cMax += cps;
+                total += cps;
             }
-            CPM = cMax * 60 / CPS.Count;
+            CPM = total * 60 / CPS.Count;
         }
     }
 
     private void CalculateMisses()
     {
-        int cannonMiss = GetPercent(TotalCannonsAppeared, TotalCannonShooted);
-        int thunderMiss = GetPercent(TotalThundersAppeared, TotalThunderstrikes);
+        int cannonAccuracy = GetPercent(TotalCannonsAppeared, TotalCannonShooted);
+        int thunderAccuracy = GetPercent(TotalThundersAppeared, TotalThunderstrikes);
         // These thresholds are cumulative. A 90% hit rate reports Crosseyed, Gunner and Sniper
         // together.
-        if (cannonMiss >= 50)
+        if (cannonAccuracy >= 50)
         {
             Social.ReportProgress(Achievement.Get(AchievementType.Crosseyed), 100d, success => {});
         }
-        if (cannonMiss >= 70)
+        if (cannonAccuracy >= 70)
         {
             Social.ReportProgress(Achievement.Get(AchievementType.Gunner), 100d, success => {});
         }
-        if (cannonMiss >= 90)
+        if (cannonAccuracy >= 90)
         {
             Social.ReportProgress(Achievement.Get(AchievementType.Sniper), 100d, success => {});
         }
-        if (cannonMiss >= 100)
+        if (cannonAccuracy >= 100)
         {
             Social.ReportProgress(Achievement.Get(AchievementType.Ace), 100d, success => {});
         }
-        if (thunderMiss >= 50)
+        if (thunderAccuracy >= 50)
         {
             Social.ReportProgress(Achievement.Get(AchievementType.Electrician), 100d, success => {});
         }
-        if (thunderMiss >= 75)
+        if (thunderAccuracy >= 75)
         {
             Social.ReportProgress(Achievement.Get(AchievementType.LightningBall), 100d, success => {});
         }
-        if (thunderMiss >= 100)
+        if (thunderAccuracy >= 100)
         {
             Social.ReportProgress(Achievement.Get(AchievementType.Thundergod), 100d, success => {});
         }

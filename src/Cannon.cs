@@ -176,10 +176,10 @@ internal class Cannon
 		// args[0] holds one appear list per cannon, indexed by ID. args[1] is the cooldown list
 		// shared by all cannons.
 		var appear = ((List<int>[])args[0])[ID];
-		var cool = (List<float>)args[1];
+		var cooldowns = (List<float>)args[1];
 
 		this.AppearTimeline.AddRange(appear);
-		this.CooldownTimeline.AddRange(cool);
+		this.CooldownTimeline.AddRange(cooldowns);
 		IsTimelineRequired = false;
 	}
 
@@ -218,37 +218,37 @@ internal class Cannon
 	/// </summary>
 	public static Cannon DeSerialize(NetIncomingMessage reader)
 	{
-		var CurrentTime = reader.ReadDouble();
-		var appsize = reader.ReadInt32();
+		var currentTime = reader.ReadDouble();
+		var appearCount = reader.ReadInt32();
 		// The count is capped by the remaining bits divided by 32, because each entry takes at
 		// least 4 bytes.
-		if (appsize < 0 || appsize > (reader.LengthBits - reader.Position) / 32)
+		if (appearCount < 0 || appearCount > (reader.LengthBits - reader.Position) / 32)
 		{
 			throw new NetException("Invalid appear timeline size");
 		}
-		var AppTime = new List<int>();
+		var appear = new List<int>();
 
-		for (int j = 0; j < appsize; j++)
+		for (int j = 0; j < appearCount; j++)
 		{
-			AppTime.Add(reader.ReadInt32());
+			appear.Add(reader.ReadInt32());
 		}
 
-		var cdsize = reader.ReadInt32();
-		if (cdsize < 0 || cdsize > (reader.LengthBits - reader.Position) / 32)
+		var cooldownCount = reader.ReadInt32();
+		if (cooldownCount < 0 || cooldownCount > (reader.LengthBits - reader.Position) / 32)
 		{
 			throw new NetException("Invalid cooldown timeline size");
 		}
-		var CdTime = new List<float>();
+		var cooldowns = new List<float>();
 
-		for (int j = 0; j < cdsize; j++)
+		for (int j = 0; j < cooldownCount; j++)
 		{
-			CdTime.Add(reader.ReadSingle());
+			cooldowns.Add(reader.ReadSingle());
 		}
 
 		var damage = reader.ReadInt32();
 
 		// The returned cannon has no GameObject or animator until SetupGO is called, and its
 		// Running flag stays false until then.
-		return new Cannon(null, AppTime, CdTime, damage, CurrentTime, false, false);
+		return new Cannon(null, appear, cooldowns, damage, currentTime, false, false);
 	}
 }

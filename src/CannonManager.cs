@@ -13,8 +13,8 @@ public class CannonManager : MonoBehaviour
 	private Animator[] EnemyCannonAnimators { get; set; }
 	private GameObject[] CannonButtons { get; set; }
 	private Animator[] VFX { get; set; }
-	private Animator[] PlayerCrashaAnimators { get; set; }
-	private Animator[] EnemyCrashAnimator { get; set; }
+	private Animator[] PlayerCrashAnimators { get; set; }
+	private Animator[] EnemyCrashAnimators { get; set; }
 
 	private Cannon[] Cannons { get; set; }
 
@@ -107,8 +107,8 @@ public class CannonManager : MonoBehaviour
 
 		// Crash animations reuse the cannon animators, so the "Crash" trigger fires on the cannon
 		// itself.
-		PlayerCrashaAnimators = PlayerCannonAnimators;
-		EnemyCrashAnimator = EnemyCannonAnimators;
+		PlayerCrashAnimators = PlayerCannonAnimators;
+		EnemyCrashAnimators = EnemyCannonAnimators;
 	}
 
 	/// <summary>
@@ -180,7 +180,7 @@ public class CannonManager : MonoBehaviour
 		Cannons = BattleManager.EnemyCastle.Cannons;
 		for (int i = 0; i < Cannons.Length; i++)
 		{
-			Cannons[i].SetupGO(CannonButtons[i], PlayerCrashaAnimators[i], i);
+			Cannons[i].SetupGO(CannonButtons[i], PlayerCrashAnimators[i], i);
 		}
 	}
 
@@ -320,16 +320,16 @@ public class CannonManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// args is cannon id, enemy cannon index, player health, enemy health. The crash animation
-	/// plays only when the first byte is 1 and the index is in range.
+	/// args is the shot sender, enemy cannon index, player health, enemy health. The crash animation
+	/// plays only when the sender is 1 and the index is in range.
 	/// </summary>
 	private void OnCannonCrash(object[] args)
 	{
-		var CannonID = (byte)args[0];
-		var EnemyID = (byte)args[1];
+		var sender = (byte)args[0];
+		var cannon = (byte)args[1];
 		BattleManager.PlayerCastle.SetHealth((int)args[2]);
 		BattleManager.EnemyCastle.SetHealth((int)args[3]);
-		if (CannonID == 1 && EnemyID < EnemyCrashAnimator.Length)
+		if (sender == 1 && cannon < EnemyCrashAnimators.Length)
 		{
 			// In network play, handlers can run off the main thread, so Unity calls are queued
 			// through TaskExecutor.
@@ -340,19 +340,19 @@ public class CannonManager : MonoBehaviour
 
 			TaskExecutor.Instance.ScheduleTask(new Task(() =>
 			{
-				EnemyCrashAnimator[EnemyID].SetTrigger("Crash");
+				EnemyCrashAnimators[cannon].SetTrigger("Crash");
 			}));
 		}
 	}
 	private void OnCannonShoot(object[] args)
 	{
-		var ID = (byte)args[0];
+		var cannon = (byte)args[0];
 		BattleManager.PlayerCastle.SetHealth((int)args[1]);
 		BattleManager.EnemyCastle.SetHealth((int)args[2]);
 
 		// Out-of-range ids from the network are dropped, but only after the health values are
 		// applied.
-		if (ID >= EnemyCannonAnimators.Length || ID >= VFX.Length) return;
+		if (cannon >= EnemyCannonAnimators.Length || cannon >= VFX.Length) return;
 
 		if (!this.Single)
 		{
@@ -363,19 +363,19 @@ public class CannonManager : MonoBehaviour
 
 			TaskExecutor.Instance.ScheduleTask(new Task(() =>
 			{
-				EnemyCannonAnimators[ID].SetTrigger("Fire");
+				EnemyCannonAnimators[cannon].SetTrigger("Fire");
 			}));
 
 			TaskExecutor.Instance.ScheduleTask(new Task(() =>
 			{
-				VFX[ID].SetTrigger("Fire");
+				VFX[cannon].SetTrigger("Fire");
 			}));
 		}
 		else
 		{
 			Source.PlayOneShot(CannonClip);
-			EnemyCannonAnimators[ID].SetTrigger("Fire");
-			VFX[ID].SetTrigger("Fire");
+			EnemyCannonAnimators[cannon].SetTrigger("Fire");
+			VFX[cannon].SetTrigger("Fire");
 		}
 	}
 }

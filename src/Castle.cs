@@ -10,11 +10,11 @@ internal class Castle
 
     public Cannon[] Cannons { get; private set; }
 
-    public Castle(Image HealthBar, int MaxHP, System.Collections.Generic.IEnumerable<Cannon> cannons, bool Enemy, bool SP)
+    public Castle(Image HealthBar, int MaxHP, System.Collections.Generic.IEnumerable<Cannon> cannons, bool Enemy, bool Single)
     {
         this.Enemy = Enemy;
         this.HealthBar = HealthBar;
-        this.Single = SP;
+        this.Single = Single;
         this.Damage = 10;
         Setup(cannons, MaxHP);
     }

@@ -13,7 +13,7 @@ public class ResultDelay : MonoBehaviour
     public Image This;
     public AudioSource Source;
 
-    private Button btn { get; set; }
+    private Button Button { get; set; }
 
     private float Elapsed { get; set; }
 
@@ -31,8 +31,8 @@ public class ResultDelay : MonoBehaviour
     {
         Interstitial = GetComponent<AdMobInterstitial>();
 
-        btn = GetComponent<Button>();
-        btn.interactable = false;
+        Button = GetComponent<Button>();
+        Button.interactable = false;
 
         Source.enabled = false;
 
@@ -96,7 +96,7 @@ public class ResultDelay : MonoBehaviour
             return;
 
         TapObject.SetActive(true);
-        btn.interactable = true;
+        Button.interactable = true;
         // Clearing Activated stops further updates, so the prompt is enabled only once.
         Activated = false;
     }

@@ -90,9 +90,9 @@ namespace Assets.Scripts.AI
                 }
             }
 
-			foreach (AICannon n in Cannons)
+			foreach (AICannon cannon in Cannons)
 			{
-                n.Update();
+                cannon.Update();
             }
 
             for (int i = 0; i < Cannons.Length; i++)
