@@ -47,8 +47,8 @@ internal class AICannon
 		this.CurrentTime = CurrentTime;
 		// The timelines are copied so that consuming entries does not empty the source cannon's
 		// lists.
-		this.AppearTimeline = this.AppearTimeline = AppearTimeline.Select(item => item).ToList();
-		this.CooldownTimeline = this.CooldownTimeline = CooldownTimeline.Select(item => item).ToList();
+		this.AppearTimeline = AppearTimeline.Select(item => item).ToList();
+		this.CooldownTimeline = CooldownTimeline.Select(item => item).ToList();
 		this.Damage = Damage;
 		this.Active = Active;
 		Running = true;
@@ -109,15 +109,14 @@ internal class AICannon
 	{
 		// The per-cannon appear list is taken by ID, while the cooldown list is shared by all
 		// cannons.
-		this.AppearTimeline.AddRange(AppearTimelines[ID].Select(item => item).ToList());
-		this.CooldownTimeline.AddRange(CooldownTimelines.Select(item => item).ToList());
+		this.AppearTimeline.AddRange(AppearTimelines[ID]);
+		this.CooldownTimeline.AddRange(CooldownTimelines);
 	}
 
 	private void TryShoot()
 	{
 		// Range(0, 100) returns 0..99, and `<` means a ShootChance of 30 fires 30 times in 100.
-		var rnd = Random.Range(0, 100);
-		if (rnd < ShootChance)
+		if (Random.Range(0, 100) < ShootChance)
 		{
 			DealDamage();
 		}
@@ -142,7 +141,7 @@ internal class AICannon
 			if (OnCrash != null) OnCrash(ID);
 		}
 
-		if (ActiveTime <= ActiveTimeElapsed || Active == false)
+		if (ActiveTime <= ActiveTimeElapsed || !Active)
 		{
 			Active = false;
 		}

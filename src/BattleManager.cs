@@ -100,18 +100,17 @@ internal class BattleManager : MonoBehaviour
         {
             return null;
         }
-        int cnt = transform.childCount;
-        for (int i = 0; i < cnt; ++i)
+        for (int i = 0; i < transform.childCount; ++i)
         {
             var child = transform.GetChild(i);
             if (child.name == name)
             {
                 return child;
             }
-            var parse = FindInChildren(child, name);
-            if (parse != null)
+            var found = FindInChildren(child, name);
+            if (found != null)
             {
-                return parse;
+                return found;
             }
         }
         return null;
@@ -123,9 +122,8 @@ internal class BattleManager : MonoBehaviour
         {
             return null;
         }
-        Transform t = gameObject.transform;
-        Transform tFind = FindInChildren(t, name);
-        return tFind != null ? tFind.gameObject : null;
+        Transform found = FindInChildren(gameObject.transform, name);
+        return found != null ? found.gameObject : null;
     }
 
     private void Awake()
@@ -295,8 +293,7 @@ internal class BattleManager : MonoBehaviour
         var cur = (int) DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalSeconds + 5;
         for (int i = 0; i < count; ++i)
         {
-            int random = Generator.Next(cur, cur + 4);
-            appears.Add(random);
+            appears.Add(Generator.Next(cur, cur + 4));
             cur += 4;
         }
         return appears;
@@ -523,8 +520,7 @@ internal class BattleManager : MonoBehaviour
         if (CPS.Count >= 60)
         {
             int lastMinute = 0;
-            List<int> max60CPS = CPS.GetRange(0, 60);
-            foreach(int cps in max60CPS)
+            foreach(int cps in CPS.GetRange(0, 60))
             {
                 lastMinute += cps;
             }
@@ -598,7 +594,7 @@ internal class BattleManager : MonoBehaviour
         Started = false;
         BattleData.Instance.Data.WriteBattleResult(result);
         TaskExecutor.Instance.ScheduleTask(new Task(() => StopCoroutine(CPMRoutine)));
-        if (result == true)
+        if (result)
         {
             if (!Single)
             {

@@ -63,8 +63,8 @@ internal class Cannon
 		this.CurrentTime = CurrentTime;
 		this.CannonGameObject = CannonGameObject;
 		// In network play the lists are used as given, not copied.
-		this.AppearTimeline = Single ? this.AppearTimeline = AppearTimeline.Select(item => item).ToList() : AppearTimeline;
-		this.CooldownTimeline = Single ? this.CooldownTimeline = CooldownTimeline.Select(item => item).ToList() : CooldownTimeline;
+		this.AppearTimeline = Single ? AppearTimeline.Select(item => item).ToList() : AppearTimeline;
+		this.CooldownTimeline = Single ? CooldownTimeline.Select(item => item).ToList() : CooldownTimeline;
 		this.Damage = Damage;
 		this.Active = Active;
 		if (CannonGameObject != null)
@@ -156,7 +156,7 @@ internal class Cannon
 		// A refill is requested when 5 or fewer entries remain. The static flag, shared by all
 		// cannons, keeps this to one request until SetTimelines clears it; it is set first, since
 		// offline the refill, and so SetTimelines, runs within the request.
-		if (AppearTimeline.Count - 5 <= 0 && !IsTimelineRequired)
+		if (AppearTimeline.Count <= 5 && !IsTimelineRequired)
 		{
 			IsTimelineRequired = true;
 			if (!Single) PacketManager.Instance.Send(Assets.Scripts.Network.Packets.OPCODE.GetTimeline, new object[] { });
@@ -166,8 +166,8 @@ internal class Cannon
 
 	private void SetTimelines(List<int>[] AppearTimelines, List<float> CooldownTimelines)
 	{
-		this.AppearTimeline.AddRange(AppearTimelines[ID].Select(item => item).ToList());
-		this.CooldownTimeline.AddRange(CooldownTimelines.Select(item => item).ToList());
+		this.AppearTimeline.AddRange(AppearTimelines[ID]);
+		this.CooldownTimeline.AddRange(CooldownTimelines);
 		IsTimelineRequired = false;
 	}
 
@@ -205,7 +205,7 @@ internal class Cannon
 			}
 		}
 
-		if (ActiveTime <= ActiveTimeElapsed || Active == false)
+		if (ActiveTime <= ActiveTimeElapsed || !Active)
 		{
 			CannonImage.fillAmount = 0;
 			Active = false;

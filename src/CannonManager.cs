@@ -119,15 +119,14 @@ public class CannonManager : MonoBehaviour
 	{
 		if (transform == null) return null;
 
-		int size = transform.childCount;
-		for (int i = 0; i < size; i++)
+		for (int i = 0; i < transform.childCount; i++)
 		{
-			Transform _transform = transform.GetChild(i);
-			if (_transform.name == name)
-				return _transform;
-			_transform = FindInChildren(_transform, name);
-			if (_transform != null)
-				return _transform;
+			Transform child = transform.GetChild(i);
+			if (child.name == name)
+				return child;
+			Transform found = FindInChildren(child, name);
+			if (found != null)
+				return found;
 		}
 		return null;
 	}
@@ -136,9 +135,8 @@ public class CannonManager : MonoBehaviour
 	{
 		if (gameObject == null)
 			return null;
-		Transform transform = gameObject.transform;
-		Transform _transform = FindInChildren(transform, name);
-		return _transform != null ? _transform.gameObject : null;
+		Transform found = FindInChildren(gameObject.transform, name);
+		return found != null ? found.gameObject : null;
 	}
 
 	/// <summary>

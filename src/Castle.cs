@@ -80,8 +80,7 @@ internal class Castle
 
     private float GetHealthPercentage()
     {
-        float average = Health / MaxHealth;
-        return average;
+        return Health / MaxHealth;
     }
     public void Update()
     {

@@ -34,24 +34,21 @@ public class MainMenuManager : MonoBehaviour
 
         if (PlayerPrefs.HasKey("Name"))
         {
-            var name = PlayerPrefs.GetString("Name");
             // The saved name replaces the player data with id -1, so this must run after
             // BattleData.Create.
-            BattleData.Instance.SetData(new PlayerData(-1, name));
+            BattleData.Instance.SetData(new PlayerData(-1, PlayerPrefs.GetString("Name")));
         }
 
         if (PlayerPrefs.HasKey("Music"))
         {
-            var state = PlayerPrefs.GetInt("Music") == 1;
             SettingsManager.FirstRun = true;
-            SettingsManager.Music = state;
+            SettingsManager.Music = PlayerPrefs.GetInt("Music") == 1;
         }
 
         if (PlayerPrefs.HasKey("SFX"))
         {
-            var state = PlayerPrefs.GetInt("SFX") == 1;
             SettingsManager.FirstRun = true;
-            SettingsManager.SFX = state;
+            SettingsManager.SFX = PlayerPrefs.GetInt("SFX") == 1;
         }
     }
 

@@ -92,7 +92,7 @@ public class ResultDelay : MonoBehaviour
         // Delay is counted from the frame the ad was requested, not from when it closes.
         Elapsed += Time.deltaTime;
 
-        if (!(Elapsed >= Delay)) 
+        if (Elapsed < Delay)
             return;
 
         TapObject.SetActive(true);

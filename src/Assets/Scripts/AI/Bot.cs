@@ -111,10 +111,9 @@ namespace Assets.Scripts.AI
                 {
                     OnCloudAppears(null);
                 }
-                // The int overload of Random.Range excludes 100, so r is 0..99; with r < chance,
-                // a chance of 30 hits 30 of 100 values, and 100 always hits.
-                int r = Random.Range(0, 100);
-                if (r < this.Dificulty.LightningStrikeChance)
+                // The int overload of Random.Range excludes 100, so the roll is 0..99; with
+                // roll < chance, a chance of 30 hits 30 of 100 values, and 100 always hits.
+                if (Random.Range(0, 100) < this.Dificulty.LightningStrikeChance)
 				{
 					if (OnLightningStrike != null)
 					{
