@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Scripts.Network.Packets;
 using Lidgren.Network;
 using UnityEngine;
 using UnityEngine.UI;
@@ -53,7 +54,7 @@ internal class Cannon
 	{
 		if (!Single)
 		{
-			PacketManager.Instance.RegisterPostHandler(SetTimelines, Assets.Scripts.Network.Packets.OPCODE.GetTimeline);
+			PacketManager.Instance.RegisterPostHandler(SetTimelines, OPCODE.GetTimeline);
 		}
 		else
 		{
@@ -77,7 +78,7 @@ internal class Cannon
 	{
 		if (!Single)
 		{
-			PacketManager.Instance.RemovePostHandler(SetTimelines, Assets.Scripts.Network.Packets.OPCODE.GetTimeline);
+			PacketManager.Instance.RemovePostHandler(SetTimelines, OPCODE.GetTimeline);
 		}
 		else
 		{
@@ -104,7 +105,7 @@ internal class Cannon
 			BattleManager.PlayerCastle.TakeDamage(60);
 			if (!this.Single)
 			{
-				PacketManager.Instance.Send(Assets.Scripts.Network.Packets.OPCODE.CannonCrash, new object[] { (byte)ID });
+				PacketManager.Instance.Send(OPCODE.CannonCrash, new object[] { (byte)ID });
 			}
 			return;
 		}
@@ -159,7 +160,7 @@ internal class Cannon
 		if (AppearTimeline.Count <= 5 && !IsTimelineRequired)
 		{
 			IsTimelineRequired = true;
-			if (!Single) PacketManager.Instance.Send(Assets.Scripts.Network.Packets.OPCODE.GetTimeline, new object[] { });
+			if (!Single) PacketManager.Instance.Send(OPCODE.GetTimeline, new object[] { });
 			else BattleManager.Instance.RefreshTimelines();
 		}
 	}
@@ -201,7 +202,7 @@ internal class Cannon
 			BattleManager.PlayerCastle.TakeDamage(60);
 			if (!this.Single)
 			{
-				PacketManager.Instance.Send(Assets.Scripts.Network.Packets.OPCODE.CannonCrash, new object[] { (byte)ID });
+				PacketManager.Instance.Send(OPCODE.CannonCrash, new object[] { (byte)ID });
 			}
 		}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -10,7 +11,7 @@ internal class Castle
 
     public Cannon[] Cannons { get; private set; }
 
-    public Castle(Image HealthBar, int MaxHP, System.Collections.Generic.IEnumerable<Cannon> cannons, bool Enemy, bool Single)
+    public Castle(Image HealthBar, int MaxHP, IEnumerable<Cannon> cannons, bool Enemy, bool Single)
     {
         this.Enemy = Enemy;
         this.HealthBar = HealthBar;
@@ -31,7 +32,7 @@ internal class Castle
 
     public static event Action<object[]> OnDeath;
 
-    private void Setup(System.Collections.Generic.IEnumerable<Cannon> Cannons, int maxhp)
+    private void Setup(IEnumerable<Cannon> Cannons, int maxhp)
     {
         this.Cannons = Cannons.ToArray();
         MaxHealth = maxhp;

@@ -19,8 +19,8 @@ public class HistoryManager : MonoBehaviour
         if (BattleData.Instance == null)
             return;
 
-        Wins.text = Assets.Scripts.Battle.BattleData.Instance.Data.Wins.ToString();
-        Loses.text = Assets.Scripts.Battle.BattleData.Instance.Data.Loses.ToString();
+        Wins.text = BattleData.Instance.Data.Wins.ToString();
+        Loses.text = BattleData.Instance.Data.Loses.ToString();
     }
 
     /// <summary>

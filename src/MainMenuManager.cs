@@ -8,6 +8,8 @@ using Assets.Scripts.Network.Packets;
 using Assets.Scripts.Misc;
 using Assets.Scripts.AI;
 using System;
+using Assets.Scripts.Google_Services;
+using Lidgren.Network;
 
 public class MainMenuManager : MonoBehaviour
 {
@@ -70,7 +72,7 @@ public class MainMenuManager : MonoBehaviour
     {
         // Builds a placeholder local player with id -1 and no enemy whenever not yet connected, so
         // settings have somewhere to load into.
-        if (Network.Instance.Status != Lidgren.Network.NetConnectionStatus.Connected)
+        if (Network.Instance.Status != NetConnectionStatus.Connected)
         {
             BattleData.Create(new[]
             {
@@ -79,15 +81,15 @@ public class MainMenuManager : MonoBehaviour
 
             LoadPlayerPrefs();
 
-            Assets.Scripts.Google_Services.Achievement.Init();
+            Achievement.Init();
         }
 
         try
         {
             // Connecting starts only from Disconnected or InitiatedConnect; any other status goes
             // straight to the menu.
-            if (Network.Instance.Status == Lidgren.Network.NetConnectionStatus.Disconnected ||
-                Network.Instance.Status == Lidgren.Network.NetConnectionStatus.InitiatedConnect)
+            if (Network.Instance.Status == NetConnectionStatus.Disconnected ||
+                Network.Instance.Status == NetConnectionStatus.InitiatedConnect)
             {
                 // Registered before PacketManager.Init so the authorization reply cannot be
                 // missed.

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using UnityEngine.UI;
+using Assets.Scripts.Battle;
 
 /// <summary>
 /// Fades in, optionally shows an interstitial once, then after Delay seconds enables the button and
@@ -75,7 +76,7 @@ public class ResultDelay : MonoBehaviour
         if (!Ads)
         {
             // No ad in single-player or when CONFIG.PRO is set.
-            if (!Assets.Scripts.Battle.BattleData.Instance.Single && !CONFIG.PRO)
+            if (!BattleData.Instance.Single && !CONFIG.PRO)
             {
                 AdMobInterstitial.RegisterCallback(OnAdClosed);
                 AdMobInterstitial.Show();
